@@ -1,0 +1,9 @@
+namespace Renrilix.Partners.Api.Workers.Metrika
+{
+    /// <summary>
+    /// Type has no members.
+    /// </summary>
+    public class BackgroundWorker
+    {
+    }
+}
