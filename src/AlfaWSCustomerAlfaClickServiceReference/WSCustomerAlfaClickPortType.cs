@@ -16,6 +16,8 @@ namespace Renrilix.Partners.Api.AlfaWSCustomerAlfaClickServiceReference {
         WSCustomerAlfaClickCheckResponse1 WSCustomerAlfaClickCheck(WSCustomerAlfaClickCheckRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="/CS/EQ/WSCustomerAlfaClick10#Check", ReplyAction="*")]
+        
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<WSCustomerAlfaClickCheckResponse1> WSCustomerAlfaClickCheckAsync(WSCustomerAlfaClickCheckRequest request);
         
         // CODEGEN: Generating message contract since the operation has multiple return values.
@@ -29,6 +31,8 @@ namespace Renrilix.Partners.Api.AlfaWSCustomerAlfaClickServiceReference {
         WSCustomerAlfaClickGatherResponse1 WSCustomerAlfaClickGather(WSCustomerAlfaClickGatherRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="/CS/EQ/WSCustomerAlfaClick10#Gather", ReplyAction="*")]
+        
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<WSCustomerAlfaClickGatherResponse1> WSCustomerAlfaClickGatherAsync(WSCustomerAlfaClickGatherRequest request);
     }
 }

@@ -16,6 +16,8 @@ namespace Renrilix.Partners.Api.AlfaWSInvoiceCreateStartServiceReference {
         WSInvoiceCreateStartResponse1 WSInvoiceCreateStart(WSInvoiceCreateStartRequest request);
         
         [System.ServiceModel.OperationContractAttribute(Action="/AS/IV/WSInvoiceCreate10#Start", ReplyAction="*")]
+        
+        [System.ServiceModel.XmlSerializerFormatAttribute(SupportFaults=true)]
         System.Threading.Tasks.Task<WSInvoiceCreateStartResponse1> WSInvoiceCreateStartAsync(WSInvoiceCreateStartRequest request);
     }
 }

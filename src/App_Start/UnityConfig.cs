@@ -8,13 +8,11 @@ using Renrilix.Partners.Api.Modules.EpaymentSystem;
 using Renrilix.Partners.Api.Modules.Metrik;
 using Renrilix.Partners.Api.Security;
 using Renrilix.Partners.Common;
-using Renrilix.Partners.Epayment.Coordinators;
-using Common;
 using Infrastructure.Log4Net;
 
 using Infrastructure.Nlog;
 
-using Microsoft.Practices.Unity;
+using Unity;
 using Microsoft.Practices.Unity.Mvc;
 
 namespace Renrilix.Partners.Api.App_Start
@@ -34,7 +32,7 @@ namespace Renrilix.Partners.Api.App_Start
 			// container or the two stacks would resolve services separately.
 			DependencyResolver.SetResolver(new UnityDependencyResolver(container));
 
-			GlobalConfiguration.Configuration.DependencyResolver = new Unity.WebApi.UnityDependencyResolver(container);
+			GlobalConfiguration.Configuration.DependencyResolver = new Resolver.UnityResolver(container);
 		}
 
 		/// <summary>

@@ -31,12 +31,13 @@ namespace Renrilix.Partners.Api.Attributes
 				// unchanged.
 				if (contextPrincipal != null && contextPrincipal.Identity.IsAuthenticated)
 				{
-					// This user is built for the "api" role but never assigned to the controller.
+					// A principal in the "api" role becomes an application user of the controller.
 					var user = new SiteUser();
 					if (contextPrincipal.IsInRole("api"))
 					{
 						user.Role = "api";
 						user.SiteUserType = UserType.Application;
+						ctrl.CurrentUser = user;
 					}
 					else
 					{

@@ -4,7 +4,8 @@ namespace Renrilix.Partners.Api.Resolver
     using System.Collections.Generic;
     using System.Diagnostics.CodeAnalysis;
     using System.Web.Http.Dependencies;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
 
 
     /// <summary>

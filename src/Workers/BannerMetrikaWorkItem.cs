@@ -357,8 +357,7 @@ namespace Renrilix.Partners.Api.Workers
                                 {
                                     foreach (var city in cities)
                                     {
-                                        // Place is not part of the match, so each count is
-                                        // repeated once for every distinct place in the batch.
+                                        // Place is part of the match, so each place keeps its own count.
                                         res.AddRange(banners.Select(id => new { id, count = bannerMetrikaInfos.Count(i => i.CityID == city
                                                                                                                           && i.Page == page
                                                                                                                           && (int)i.Client == client 
@@ -366,6 +365,7 @@ namespace Renrilix.Partners.Api.Workers
                                                                                                                           && i.Dd == day
                                                                                                                           && i.Hour == hour
                                                                                                                           && i.BannerID == id
+                                                                                                                          && i.Place == place
                                                                                                                            )})
                                                     .Where(c => c.count > 0).Select(c => new BannerMetrikaInfo()
                                                     {

@@ -3,7 +3,9 @@ namespace Renrilix.Partners.Api.Modules.Core
     using Infrastructure.Domain.Logging;
     using Infrastructure.Log4Net;
     using Infrastructure.Nlog;
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Lifetime;
+    using Unity.Extension;
     using System.Web.Configuration;
     using Renrilix.Partners.Api.Common;
     using Renrilix.Partners.Api.Security;

@@ -1,6 +1,8 @@
 namespace Renrilix.Partners.Api.Modules.Metrik
 {
-    using Microsoft.Practices.Unity;
+    using Unity;
+    using Unity.Injection;
+    using Unity.Extension;
     using System.Web.Configuration;
     using Renrilix.Partners.Domain.DbStore.Metrika;
     using Renrilix.Partners.Domain.Metrik;

@@ -1,0 +1,8 @@
+namespace Renrilix.Partners.Refund
+{
+    public class RefundResponse
+    {
+        public bool Status { get; set; }
+        public string Message { get; set; }
+    }
+}
