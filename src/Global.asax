@@ -1,0 +1,1 @@
+<%@ Application Codebehind="Global.asax.cs" Inherits="Renrilix.Partners.Api.WebApiApplication" Language="C#" %>
