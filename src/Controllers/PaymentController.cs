@@ -228,10 +228,6 @@ namespace Renrilix.Partners.Api.Controllers
             if (notifyRequest != null && ModelState.IsValid)
             {
                 notifyRequest.key = _webPaySettings.SecureKey;
-                notifyRequest.wsb_signature = Secure.MD5($"{notifyRequest.batch_timestamp}{notifyRequest.currency_id}{notifyRequest.amount}" +
-                                                         $"{notifyRequest.payment_method}{notifyRequest.order_id}" +
-                                                         $"{notifyRequest.site_order_id}{notifyRequest.transaction_id}" +
-                                                         $"{notifyRequest.payment_type}{notifyRequest.rrn}{notifyRequest.key}");
 
                 var str =
                     $"[batch_timestamp:{notifyRequest.batch_timestamp},currency_id:{notifyRequest.currency_id}," +

@@ -347,6 +347,9 @@ class Gateways(string prefix)
     static (int, string, string) Envelope(object body, int code = 200) =>
         (code, "text/xml", new XDocument(new XElement(Soap + "Envelope", new XAttribute(XNamespace.Xmlns + "s", Soap), new XElement(Soap + "Body", body))).ToString(SaveOptions.DisableFormatting));
 
+    // the answer's top element takes the namespace that the request's top element came in
+    static XNamespace Top(XDocument request) => request.Root.Element(Soap + "Body").Elements().First().Name.Namespace;
+
     static (int, string, string) Fault(string message) =>
         Envelope(new XElement(Soap + "Fault", new XElement("faultcode", "s:Client"), new XElement("faultstring", message)), 500);
 
@@ -355,7 +358,7 @@ class Gateways(string prefix)
         if (string.IsNullOrEmpty(Value(request, "externalSystemCode")))
             return Fault("Не указан код внешней системы");
         var valid = alfaCustomers.Contains(Value(request, "ID_client") ?? "") ? "Y" : "N";
-        return Envelope(new XElement(CheckNs + "WSCustomerAlfaClickCheckResponse", new XElement(CheckNs + "outParms", new XElement(CheckNs + "Valid_client", valid))));
+        return Envelope(new XElement(Top(request) + "WSCustomerAlfaClickCheckResponse", new XElement(CheckNs + "outParms", new XElement(CheckNs + "Valid_client", valid))));
     }
 
     (int, string, string) AlfaInvoice(XDocument request)
@@ -371,7 +374,7 @@ class Gateways(string prefix)
         if (string.IsNullOrEmpty(Value(request, "ID_statement")))
             return Fault("Не указан номер выставления");
         var invoice = Interlocked.Increment(ref nextInvoice);
-        return Envelope(new XElement(InvoiceNs + "WSInvoiceCreateStartResponse", new XElement(InvoiceNs + "outParms",
+        return Envelope(new XElement(Top(request) + "WSInvoiceCreateStartResponse", new XElement(InvoiceNs + "outParms",
             new XElement(InvoiceNs + "outCommonParms", new XElement(InvoiceNs + "outCommonParmsExt",
                 new XElement(InvoiceNs + "name", "processId"), new XElement(InvoiceNs + "value", Guid.NewGuid().ToString()))),
             new XElement(InvoiceNs + "ID_invoice", invoice))));

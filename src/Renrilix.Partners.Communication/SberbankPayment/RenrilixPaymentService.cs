@@ -39,7 +39,7 @@ namespace Renrilix.Partners.Communication.SberbankPayment
             {
                 { "userName", request.UserName }, { "password", request.Password }, { "orderId", request.OrderId }, { "language", request.Language }
             }));
-            var card = json["cardAuthInfo"];
+            var card = json["cardAuthInfo"] as JObject;
             var state = new OrderStateResponse
             {
                 OrderStatus = (int?)json["orderStatus"],

@@ -1,11 +1,9 @@
 using System;
-using System.ComponentModel.DataAnnotations;
 
 namespace Renrilix.Partners.Domain.Partners.Epayment
 {
     public class PaymentOrder
     {
-        [Range(0.01, double.MaxValue, ErrorMessage = "{0} должна быть больше 0")]
         public decimal Amount { get; set; }
         public int ClientId { get; set; }
         public string Comment { get; set; }
