@@ -14,8 +14,12 @@ namespace Renrilix.Partners.Domain.Partners.Epayment
         public string ReturnUrl { get; set; }
     }
 
+    /// <summary>
+    /// How far a registration got; None when the order was not saved.
+    /// </summary>
     public enum Step
     {
+        None,
         DataSaving,
         Completion,
         WebPayOrder
