@@ -114,7 +114,7 @@ namespace Renrilix.Partners.Api.Tests
             };
             notify["wsb_signature"] = Secure.MD5($"1700000000BYN15.5cc77{orderNum}{transaction}1r1{key}");
             Assert.Equal(HttpStatusCode.OK, Host.Send(HttpMethod.Post, "api/webPay/notify", notify).Status);
-            notify["wsb_signature"] = "0" + ((string)notify["wsb_signature"]).Substring(1);
+            notify["wsb_signature"] = Secure.MD5("another text");
             Assert.Equal(HttpStatusCode.Conflict, Host.Send(HttpMethod.Post, "api/webPay/notify", notify).Status);
         }
 
