@@ -12,8 +12,10 @@ namespace Renrilix.Partners.Api.Tests
     {
         private static int _city = (int)(DateTime.Now.Ticks % 1000000) * 10;
 
+        private static string Ip(int city) => $"10.{city / 65536 % 256}.{city / 256 % 256}.{city % 256}";
+
         private static void Views(string code, int city, int place, params int[] banners) =>
-            Host.Send(HttpMethod.Post, "api/metrik/add", new { BannerCode = code, Banners = banners, CityId = city, Place = place, Ip = "10.1.1.1", Client = 2 });
+            Host.Send(HttpMethod.Post, "api/metrik/add", new { BannerCode = code, Banners = banners, CityId = city, Place = place, Ip = Ip(city), Client = 2 });
 
         private static long Count(string table, int city, int banner, int place) => Host.Eventually(
             () => Host.Scalar<long>($"select coalesce(sum(pokazov), 0) from {table} where city_id = $1 and id_banner = $2 and place = $3", city, banner, place), c => c > 0);
@@ -56,7 +58,7 @@ namespace Renrilix.Partners.Api.Tests
 
             Assert.Equal(2, Count("banner_views", city, 1, 1));
             Assert.Equal(0, Host.Scalar<long>("select count(*) from banner_views where city_id = $1 and id_banner = 1000", city));
-            Assert.Equal(1, Host.Eventually(() => Host.Scalar<long>("select count(*) from bot_counter where id_banner = 1000 and ip = '10.1.1.1' and page = 'price'"), c => c > 0));
+            Assert.Equal(1, Host.Eventually(() => Host.Scalar<long>("select count(*) from bot_counter where id_banner = 1000 and ip = $1 and page = 'price'", Ip(city)), c => c > 0));
         }
 
         [Fact]
