@@ -1,5 +1,5 @@
 // Stand-in for Microsoft.AspNet.WebApi.Cors (not served for net48): the attribute itself adds the
-// CORS headers to the responses of the actions it covers and answers their preflight requests.
+// CORS headers to the responses of the actions it covers.
 using System;
 using System.Linq;
 using System.Net.Http;
