@@ -137,11 +137,12 @@ namespace Renrilix.Partners.Api.Controllers
                 var host = Request.RequestUri.GetLeftPart(UriPartial.Authority);
                 webPayOrder.Seed = DateTime.UtcNow.Ticks.ToString();
 
-                var refHost = Request.Headers.Referrer.Host;
-                var refScheme = Request.Headers.Referrer.Scheme;
-                var port = (Request.Headers.Referrer.Port == 80 || Request.Headers.Referrer.Port == 443)
+                var referrer = Request.Headers.Referrer ?? Request.RequestUri;
+                var refHost = referrer.Host;
+                var refScheme = referrer.Scheme;
+                var port = (referrer.Port == 80 || referrer.Port == 443)
                     ? default(int?)
-                    : Request.Headers.Referrer.Port;
+                    : referrer.Port;
 
                 var response = await _coordinator.WebPayRegisterOrder(webPayOrder);
                 Func<string, bool> isProtocolCorrect = (url) => url.StartsWith("http") || url.StartsWith("https");
@@ -158,7 +159,6 @@ namespace Renrilix.Partners.Api.Controllers
                         NotifyUrl = $"{host}/{_webPaySettings.NotifyUrl}",
                         ReturnUrl = !isProtocolCorrect(_webPaySettings.ReturnUrl) ? $"{refScheme}://{refHost}:{port}/{_webPaySettings.ReturnUrl}" : _webPaySettings.ReturnUrl,
                         OrderNum = response.PaymentBalanceId,
-                        SecureKey = _webPaySettings.SecureKey,
                         Seed = webPayOrder.Seed,
                         Signature = Secure.ComputeSHA1Signature(ss),
                         StoreId = _webPaySettings.BillingId,

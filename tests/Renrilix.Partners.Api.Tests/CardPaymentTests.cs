@@ -100,10 +100,16 @@ namespace Renrilix.Partners.Api.Tests
             Assert.Equal(Secure.ComputeSHA1Signature($"{model["Seed"]}renrilix-store{orderNum}0BYN15.5{key}"), (string)model["Signature"]);
             Assert.Equal("http://shop.example:8000/payment/success", (string)model["ReturnUrl"]);
             Assert.Equal(Host.Gateways + "webpay/", (string)model["PayUrl"]);
+            Assert.Null((string)model["SecureKey"]);
+            var noReferer = Host.Send(HttpMethod.Post, "api/web-pay/register", new { Amount = 1, ClientId = 1, PaymentSystemId = 20 }, Host.Token());
+            Assert.Equal(Host.Api + "payment/success", (string)noReferer.Body["ReturnUrl"]);
 
             var transaction = (long)JObject.Parse(Host.Get($"{Host.Gateways}webpay/?wsb_order_num={orderNum}"))["transaction_id"];
             var state = Host.Send(HttpMethod.Put, "api/web-pay/complete", new { IdEpaymentBalance = orderNum, Tid = transaction }).Body;
             Assert.True((bool)state["Success"]);
+            Assert.Equal("Success", (string)state["Status"]);
+            var unknownTransaction = (long)JObject.Parse(Host.Get($"{Host.Gateways}webpay/?wsb_order_num=999999"))["transaction_id"];
+            Assert.Equal("Completed", (string)Host.Send(HttpMethod.Put, "api/web-pay/complete", new { Tid = unknownTransaction }).Body["Status"]);
             Assert.Equal(orderNum, (int)state["OrderNum"]);
             Assert.Equal(transaction, Host.Scalar<long>("select tid from epayment_balance where id_epayment_balance = $1", orderNum));
 

@@ -105,7 +105,7 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
             {
                 if (!_webPaySettings.Test)
                 {
-                    if (!(await _acquiringRepository.ProcessPaymentInRenrilixDb(responceState.OrderNum, responceState.Success, null, -1, null, tId)).Data)
+                    if ((await _acquiringRepository.ProcessPaymentInRenrilixDb(responceState.OrderNum, responceState.Success, null, -1, null, tId)).Data)
                     {
                         responceState.Status = "Success";
                     }
