@@ -302,7 +302,7 @@ namespace Renrilix.Partners.Api.Controllers
                     foreach (var item in yaMoney_items)
                     {
                         var yamoney_balance = _yandexMoneyService.GetYamoneyPaymentById(item.IdEpaymentBalance);
-                        if ((item.ReturnSummaRur + yamoney_balance.return_summa_rur) <= yamoney_balance.summa_rur &&
+                        if ((item.ReturnSummaRur + (yamoney_balance.return_summa_rur ?? 0)) <= yamoney_balance.summa_rur &&
                             item.ReturnSummaRur <= yamoney_balance.summa_rur &&
                             yamoney_balance.payment_type.ToLower() != PaymentType.bankCard.ToString().ToLower())
                         {
@@ -312,9 +312,8 @@ namespace Renrilix.Partners.Api.Controllers
                                  DateTime.Now - yamoney_balance.return_payment_date_time.Value >
                                  TimeSpan.FromMinutes(5)))
                             {
-                                if (yamoney_balance.is_test == true)
-                                    requestMaker = new RequestMaker(_yandexMoneyService,
-                                        yamoney_balance.is_test == true);
+                                requestMaker = new RequestMaker(_yandexMoneyService,
+                                    yamoney_balance.is_test == true);
                                 var clientId = _balance.CreateClientOrderId(item.IdEpaymentBalance,
                                     item.ReturnSummaRur.Value);
                                 if (clientId <= 0) continue;
@@ -351,12 +350,18 @@ namespace Renrilix.Partners.Api.Controllers
 
                                 if (returnPaymentResponse?.clientOrderId !=
                                     returnPaymentRequest.clientOrderId)
+                                {
+                                    yaMoney_ids += $"Нет ответа на заявку на возврат платежа={yamoney_balance.invoice_id}";
                                     continue;
+                                }
 
                                 if (returnPaymentResponse.status != 0)
                                 {
                                     if (returnPaymentResponse.techMessage?.ToLower() != "платеж возвращен ранее")
+                                    {
+                                        yaMoney_ids += $"Возврат платежа={yamoney_balance.invoice_id} отклонен: {returnPaymentResponse.techMessage}";
                                         continue;
+                                    }
                                     if (returnPaymentResponse.status != 3)
                                         continue;
                                     if (yamoney_balance.return_summa_rur != null && yamoney_balance.return_summa_rur != 0)
@@ -395,7 +400,7 @@ namespace Renrilix.Partners.Api.Controllers
                     {
                         var balance = _balanceService.GetBalanceById(item.IdEpaymentBalance);
 
-                        if (item.ReturnSummaRur <= balance.summa_rur)
+                        if (item.ReturnSummaRur + (balance.return_summa_rur ?? 0) <= balance.summa_rur)
                         {
                             if (balance.payment_type != PaySourceEnum.SMS.ToString())
                             {
@@ -429,7 +434,9 @@ namespace Renrilix.Partners.Api.Controllers
                                                 item.IdEpaymentBalance, clientOrderId, item.ReturnSummaRur.Value)
                                         };
 
-                                        return Ok(returnSuccess);
+                                        if (!returnSuccess.Status)
+                                            qiwi_ids += $"Ошибка возврата платежа={item.IdEpaymentBalance}";
+                                        continue;
                                     }
 
                                     qiwi_ids += "Ошибка при создании заявки на возврат";
@@ -474,7 +481,7 @@ namespace Renrilix.Partners.Api.Controllers
                             client.login = sberClient.login;
                             client.pass = sberClient.pass;
                         }
-                        var refundData = _balance.LoadDataAboutEpaymentSystem(5);
+                        var refundData = _balance.LoadDataAboutEpaymentSystem(item.IdEpaymentSystem);
 
                         if (balanceItem.epayment_client.id_epayment_system == 5
                             || balanceItem.epayment_client.id_epayment_system == 17)
@@ -579,6 +586,8 @@ namespace Renrilix.Partners.Api.Controllers
                                             }
                                         }
                                     }
+                                    else
+                                        return Ok(new RefundResponse { Status = false, Message = returnResponse?.errorMessage });
                                 }
                             }
                         }

@@ -81,11 +81,15 @@ namespace Renrilix.Partners.Api.Tests
         public void AcquiringRefundOfAnUnpaidOrderIsRefused()
         {
             var order = Host.Send(HttpMethod.Post, "api/payment", new { Amount = 50, ClientId = 1, PaymentSystemId = 5 }, Host.Token()).Body;
+            var unknownToBank = Host.Scalar<int>("insert into epayment_balance (id_epayment_clients, summa_rur, payment_type, id_epayment_state, order_id) values (1, 40, 'card', 2, $1) returning id_epayment_balance", Guid.NewGuid().ToString());
 
             var refund = Refund((int)order["PaymentBalanceId"], 5, 10);
+            var refused = Refund(unknownToBank, 5, 10);
 
             Assert.False((bool)refund["Status"]);
             Assert.Contains("Остаток на депозите 0 меньше суммы возврата 10", (string)refund["Message"]);
+            Assert.False((bool)refused["Status"]);
+            Assert.Equal("Заказ не найден", (string)refused["Message"]);
         }
 
         [Fact]
@@ -114,7 +118,8 @@ namespace Renrilix.Partners.Api.Tests
             var overPayment = Refund(balanceId, 9, 90);
             var bankCard = Host.Scalar<int>("insert into epayment_balance (id_epayment_clients, summa_rur, payment_type, id_epayment_state, invoice_id) values (4, 80, 'bankCard', 2, 1) returning id_epayment_balance");
 
-            Assert.True((bool)refund["Status"]);
+            Assert.False((bool)refund["status"]);
+            Assert.EndsWith("отклонен: Платеж не найден", (string)refund["строка"]);
             Assert.Equal(0m, Returned(balanceId));
             Assert.Contains("Остаток на депозите 80.00 меньше суммы возврата 90", (string)overPayment["Message"]);
             Assert.Equal("Нельзя вернуть сумму, превышающую сумму платежа", (string)Refund(bankCard, 9, 10)["строка"]);
@@ -124,12 +129,18 @@ namespace Renrilix.Partners.Api.Tests
         public void QiwiRefundReturnsPartOfAPaidBill()
         {
             var (balanceId, _) = PaidQiwiBill(200);
+            var (second, _) = PaidQiwiBill(90);
 
-            var refund = Refund(balanceId, 11, 50);
+            var refund = Host.Send(HttpMethod.Put, "api/payment/refund", new[]
+            {
+                new { IdEpaymentBalance = balanceId, IdEpaymentSystem = 11, ReturnPayment = true, ReturnSummaRur = 50m },
+                new { IdEpaymentBalance = second, IdEpaymentSystem = 11, ReturnPayment = true, ReturnSummaRur = 30m }
+            }, Host.Token()).Body;
             var repeated = Refund(balanceId, 11, 10);
 
             Assert.True((bool)refund["Status"]);
             Assert.Equal(50m, Returned(balanceId));
+            Assert.Equal(30m, Returned(second));
             Assert.False((bool)repeated["Status"]);
             Assert.Equal("Попытка возврата неудачна-нельзя вернуть сумму, превышающую сумму платежа", (string)repeated["Message"]);
         }
