@@ -37,9 +37,9 @@ namespace Renrilix.Partners.Api.Controllers
             _externalSystemCode = WebConfigurationManager.AppSettings["externalSystemCode"];
             _externalUserCode = WebConfigurationManager.AppSettings["externalUserCode"];
 
-            // Adds a handler to a process-wide static event on every construction, so handlers
-            // accumulate; each one accepts a server certificate only when it has no policy errors.
-            System.Net.ServicePointManager.ServerCertificateValidationCallback += (se, cert, chain, sslerror) =>
+            // Sets the process-wide callback on every construction, replacing the previous one; it
+            // accepts a server certificate only when it has no policy errors.
+            System.Net.ServicePointManager.ServerCertificateValidationCallback = (se, cert, chain, sslerror) =>
             {
                 return sslerror == System.Net.Security.SslPolicyErrors.None;
             };
@@ -117,9 +117,12 @@ namespace Renrilix.Partners.Api.Controllers
             }
             finally
             {
-                // Close runs even after a faulted call, which can itself throw and replace the
+                // A channel faulted by the call is aborted, since Close would throw and replace the
                 // original exception.
-                clientServ.Close();
+                if (clientServ.State == System.ServiceModel.CommunicationState.Faulted)
+                    clientServ.Abort();
+                else
+                    clientServ.Close();
             }
 
             if (!this.ModelState.IsValid)

@@ -26,6 +26,9 @@ namespace Renrilix.Partners.Api.Tests
             Assert.Equal("ООО Партнер 1", (string)body["Code"]);
             Assert.Equal("Оплата заказа", (string)body["Reason"]);
             Assert.True((int)body["MaxId"] > 0);
+            new Controllers.AlfaclickController(null);
+            new Controllers.AlfaclickController(null);
+            Assert.Single(ServicePointManager.ServerCertificateValidationCallback.GetInvocationList());
         }
 
         [Fact]
