@@ -372,7 +372,7 @@ namespace Renrilix.Partners.Api.Workers
                                                         Url = Pages.ToStr(page), 
                                                         CityID = city,
                                                         BannerID = c.id,
-                                                        Time = new DateTime(DateTime.Now.Year, MM, day, hour, 0, 0),
+                                                        Time = new DateTime(bannerMetrikaInfos.First(i => i.MM == MM && i.Dd == day).Yyyy, MM, day, hour, 0, 0),
                                                         Pokazov = c.count,
                                                         Client = (Models.Metrik.ClientType)Enum.Parse(typeof(Models.Metrik.ClientType), client.ToString()),
                                                         Place = place
@@ -437,7 +437,7 @@ namespace Renrilix.Partners.Api.Workers
                                     Ip = ip,
                                     Url = Pages.ToStr(page),
                                     BannerID = EnumKeys.bot_banner_id,
-                                    Time = new DateTime(DateTime.Now.Year, MM, day, hour, 0, 0),
+                                    Time = new DateTime(bannerMetrikaInfos.First(i => i.MM == MM && i.Dd == day).Yyyy, MM, day, hour, 0, 0),
                                     Pokazov = count
                                 });
 

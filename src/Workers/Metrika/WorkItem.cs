@@ -303,14 +303,14 @@ namespace Renrilix.Partners.Api.Workers.Metrika
         }
 
         /// <summary>
-        /// Counts how many entries each banner has in this batch; the count field of each entry is
-        /// not summed. Three entries for banner 7 give c = 3.
+        /// Sums the count field of each banner's entries in this batch. Three entries for banner 7
+        /// with count 2 give c = 6.
         /// </summary>
         private static void Log(IEnumerable<ShowBanner> shows, string p)
         {
             var ids = shows
             .GroupBy(s => s.banner_id)
-                .Select(g => new { id = g.Key, c = g.Count() }).ToList();
+                .Select(g => new { id = g.Key, c = g.Sum(s => s.count) }).ToList();
             // Writes to the database only when the is_sql setting is "1"; a failure is logged and
             // the batch is lost.
             if (is_sql)
