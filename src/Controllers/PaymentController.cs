@@ -297,8 +297,6 @@ namespace Renrilix.Partners.Api.Controllers
 
                 if (yaMoney_items != null && yaMoney_items.Any())
                 {
-                    var requestMaker = new Renrilix.Repositories.YaMoney.RequestMaker(
-                        _yandexMoneyService, false);
                     foreach (var item in yaMoney_items)
                     {
                         var yamoney_balance = _yandexMoneyService.GetYamoneyPaymentById(item.IdEpaymentBalance);
@@ -312,7 +310,7 @@ namespace Renrilix.Partners.Api.Controllers
                                  DateTime.Now - yamoney_balance.return_payment_date_time.Value >
                                  TimeSpan.FromMinutes(5)))
                             {
-                                requestMaker = new RequestMaker(_yandexMoneyService,
+                                var requestMaker = new RequestMaker(_yandexMoneyService,
                                     yamoney_balance.is_test == true);
                                 var clientId = _balance.CreateClientOrderId(item.IdEpaymentBalance,
                                     item.ReturnSummaRur.Value);
@@ -428,13 +426,8 @@ namespace Renrilix.Partners.Api.Controllers
                                         if (refundanswer.response.result_code != (int) ResultCode.Success)
                                             continue;
 
-                                        var returnSuccess = new RefundResponse
-                                        {
-                                            Status = _balanceService.ReturnQiwiPayment(
-                                                item.IdEpaymentBalance, clientOrderId, item.ReturnSummaRur.Value)
-                                        };
-
-                                        if (!returnSuccess.Status)
+                                        if (!_balanceService.ReturnQiwiPayment(
+                                                item.IdEpaymentBalance, clientOrderId, item.ReturnSummaRur.Value))
                                             qiwi_ids += $"Ошибка возврата платежа={item.IdEpaymentBalance}";
                                         continue;
                                     }
