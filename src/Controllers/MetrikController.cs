@@ -61,7 +61,7 @@ namespace Renrilix.Partners.Api.Controllers
             {
                 // The request address always overwrites any Ip sent in the body for clicks.
                 click.Ip = Request.GetClientIp();
-                _metrikManager.AddClcik(click);
+                _metrikManager.AddClick(click);
             }
             return Ok(true);
         }

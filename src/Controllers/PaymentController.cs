@@ -323,7 +323,7 @@ namespace Renrilix.Partners.Api.Controllers
                                     clientOrderId = clientId,
                                     currency = yamoney_balance.is_test == true ? 10643 : 643,
                                     shopId = yamoney_balance.shop_id,
-                                    сause = yamoney_balance.code ?? "Возврат",
+                                    cause = yamoney_balance.code ?? "Возврат",
                                     requestDT = DateTime.Now,
                                     amount = item.ReturnSummaRur.Value,
                                     invoiceId = yamoney_balance.invoice_id.Value

@@ -31,7 +31,7 @@ namespace Renrilix.Models.YaMoney
         public long clientOrderId { get; set; }
         public int currency { get; set; }
         public string shopId { get; set; }
-        public string сause { get; set; }
+        public string cause { get; set; }
         public DateTime requestDT { get; set; }
         public decimal amount { get; set; }
         public long invoiceId { get; set; }

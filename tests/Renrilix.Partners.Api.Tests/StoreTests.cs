@@ -47,9 +47,9 @@ namespace Renrilix.Partners.Api.Tests
             var known = new KeyService(Host.ConnectionString, Host.Scalar<string>("select audience from jwt_audience limit 1"));
             var unknown = new KeyService(Host.ConnectionString, "someone-else");
 
-            Assert.True(known.ReadSymmetricKeyAsync().Result);
+            Assert.True(known.ReadRsaKeyAsync().Result);
             Assert.NotNull(known.RsaKey);
-            Assert.False(unknown.ReadSymmetricKeyAsync().Result);
+            Assert.False(unknown.ReadRsaKeyAsync().Result);
             Assert.Null(unknown.RsaKey);
         }
 

@@ -307,7 +307,7 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
                             var resultDbCreat = await _acquiringRepository.CreateInvoice(new CreateInvoiceData
                             {
                                 EndDate = createInvoiceModel.EndDate,
-                                IdSatement = createInvoiceModel.IdStatement,
+                                IdStatement = createInvoiceModel.IdStatement,
                                 IdInvoice = (int)createInvoiceModel.IdInvoice,
                                 Amount = createInvoiceModel.Amount,
                                 Comment = createInvoiceModel.Comment,

@@ -18,10 +18,10 @@ namespace Renrilix.Partners.Api.Modules.Core
 
         protected override void Initialize()
         {
-            this.RegisterNHibernateSessionAndCommonTypes(this.Container);
+            this.RegisterCommonTypes(this.Container);
         }
 
-        private void RegisterNHibernateSessionAndCommonTypes(IUnityContainer container)
+        private void RegisterCommonTypes(IUnityContainer container)
         {
 
             //// Хорошего плана не было, оставили регистрации лога - log4net, как было

@@ -4,7 +4,7 @@ namespace Renrilix.Partners.Domain.Metrik
 {
     public interface IMetrikManager
     {
-        int AddClcik(ClickInfo click);
+        int AddClick(ClickInfo click);
         IList<BannerItem> AllBanners();
         void AddPokazBannerov(List<MetrikaItem> items);
         void AddBotCounter(List<MetrikaItem> items);

@@ -49,7 +49,7 @@ namespace Renrilix.Repositories.YaMoney
                     new XAttribute("shopId", request.shopId ?? ""),
                     new XAttribute("amount", request.amount.ToString("0.00", CultureInfo.InvariantCulture)),
                     new XAttribute("currency", request.currency),
-                    new XAttribute("cause", request.сause ?? "")));
+                    new XAttribute("cause", request.cause ?? "")));
                 File.WriteAllText(inPath, xml.Declaration + xml.ToString(SaveOptions.DisableFormatting));
                 OpenSsl(openSslExe, $"smime -sign -nodetach -binary -signer \"{certPath}\" -inkey \"{keyPath}\" -outform PEM -in \"{inPath}\" -out \"{inPath}.p7\"");
 

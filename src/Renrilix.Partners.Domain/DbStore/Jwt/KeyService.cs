@@ -24,7 +24,7 @@ namespace Renrilix.Partners.Domain.DbStore.Jwt
         /// <summary>
         /// Loads the audience's key; without a row RsaKey stays null and false is answered.
         /// </summary>
-        public Task<bool> ReadSymmetricKeyAsync()
+        public Task<bool> ReadRsaKeyAsync()
         {
             var key = PgStore.Single(_connectionString, "select rsa_modulus, rsa_exponent from jwt_audience where audience = @_audience",
                 new { _audience }, r => new RSAParameters

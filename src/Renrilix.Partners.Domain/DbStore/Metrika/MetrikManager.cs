@@ -15,7 +15,7 @@ namespace Renrilix.Partners.Domain.DbStore.Metrika
             _connectionString = connectionString;
         }
 
-        public int AddClcik(ClickInfo click) =>
+        public int AddClick(ClickInfo click) =>
             PgStore.Execute(_connectionString, "insert into banner_clicks (id_banner, url, ip) values (@BannerId, @Url, @Ip)", click);
 
         public IList<BannerItem> AllBanners() =>

@@ -13,7 +13,7 @@ namespace Renrilix.Partners.Domain.Partners.Alfa
     public class CreateInvoiceData
     {
         public DateTime EndDate { get; set; }
-        public string IdSatement { get; set; }
+        public string IdStatement { get; set; }
         public int IdInvoice { get; set; }
         public decimal Amount { get; set; }
         public string Comment { get; set; }

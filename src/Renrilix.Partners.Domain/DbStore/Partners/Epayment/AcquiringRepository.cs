@@ -112,9 +112,9 @@ namespace Renrilix.Partners.Domain.DbStore.Partners.Epayment
         {
             var id = PgStore.Single(_connectionString,
                 "insert into epayment_balance (id_epayment_clients, summa_rur, id_statement, invoice_id, comment, lifetime) " +
-                "select id_epayment_clients, @Amount, @IdSatement, @IdInvoice, @PaymPurpose, @EndDate from epayment_client " +
+                "select id_epayment_clients, @Amount, @IdStatement, @IdInvoice, @PaymPurpose, @EndDate from epayment_client " +
                 "where id_clients = @IdClients and id_epayment_system = @System order by id_epayment_clients limit 1 returning id_epayment_balance",
-                new { data.Amount, data.IdSatement, IdInvoice = (long)data.IdInvoice, data.PaymPurpose, data.EndDate, data.IdClients, System = AlfaSystemId },
+                new { data.Amount, data.IdStatement, IdInvoice = (long)data.IdInvoice, data.PaymPurpose, data.EndDate, data.IdClients, System = AlfaSystemId },
                 r => r.Get<int>("id_epayment_balance"));
             return Task.FromResult(id > 0
                 ? new CommonResponse<int>(id)
