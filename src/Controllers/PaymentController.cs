@@ -104,14 +104,10 @@ namespace Renrilix.Partners.Api.Controllers
         [Route("api/payment")]
         public async Task<RegisterOrderResult> RegisterOrder(PaymentOrder paymentOrder)
         {
-            var currentPartner = CurrentUser;
-
             var site = Request.RequestUri.GetLeftPart(UriPartial.Authority).Replace("pay.", "www.");
             if (ModelState.IsValid)
             {
-                var res = await _coordinator.RegisterOrder(paymentOrder, site);
-
-                return res;
+                return await _coordinator.RegisterOrder(paymentOrder, site);
             }
 
             return new RegisterOrderResult
@@ -150,7 +146,7 @@ namespace Renrilix.Partners.Api.Controllers
                 {
                     var testFlag = _webPaySettings.Test ? "1" : "0";
 
-                    var ss = $"{webPayOrder.Seed}{_webPaySettings.BillingId}{response.PaymentBalanceId}{testFlag}{_webPaySettings.CurrencyId}{((PaymentOrder)webPayOrder).Amount}{_webPaySettings.SecureKey}";
+                    var ss = $"{webPayOrder.Seed}{_webPaySettings.BillingId}{response.PaymentBalanceId}{testFlag}{_webPaySettings.CurrencyId}{webPayOrder.Amount}{_webPaySettings.SecureKey}";
 
                     var model = new WebPaymentInfoModel
                     {
@@ -207,9 +203,7 @@ namespace Renrilix.Partners.Api.Controllers
         [Route("api/web-pay/complete")]
         public async Task<WebPayOrderStateModel> Complete(WebPayState s)
         {
-            var response = await _coordinator.RequestWebPayOrderState(s.Tid);
-
-            return response;
+            return await _coordinator.RequestWebPayOrderState(s.Tid);
         }
         /// <summary>
         ///     Данные о завершенном платеже
@@ -526,7 +520,7 @@ namespace Renrilix.Partners.Api.Controllers
                                     }
                                     var stateResponse = _renrilixPaymentService.RequestStateOrder(requestState,
                                         infoOrder.ServiceUrl);
-                                    if (stateResponse?.OrderState?.depositAmount != null && (decimal?)(stateResponse?.OrderState?.depositAmount) < item.ReturnSummaRur)
+                                    if (stateResponse?.OrderState?.depositAmount != null && stateResponse?.OrderState?.depositAmount < item.ReturnSummaRur)
                                         return
                                             Ok(
                                                 new RefundResponse

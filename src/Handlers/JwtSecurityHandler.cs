@@ -44,7 +44,7 @@ namespace Renrilix.Partners.Api.Handlers {
             // is attempted at all.
             if (this._keyService.RsaKey == null) {
                 this._logService.Info("key for bearer token");
-                var kRsp = await this._keyService.ReadRsaKeyAsync();
+                await this._keyService.ReadRsaKeyAsync();
             }
 
             if (this._keyService.RsaKey == null) {

@@ -165,10 +165,9 @@ namespace Renrilix.Partners.Api.Workers
                 {
                     if (queue.Count > 0)
                     {
-                        BannerMetrikaWorkItem dequeueInternal = queue.Dequeue();
+                        result = queue.Dequeue();
                         // Frees the slot taken in Enqueue so a producer can add another batch.
                         maxQueueSemaphore.Release();
-                        result = dequeueInternal;
                         break;
                     }
                     Monitor.Wait(queue);

@@ -197,7 +197,7 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
                 description = registerOrder.description,
                 Amount = registerOrder.Amount,
                 jsonParams = registerOrder.jsonParams,
-                Currency = registerOrder.Currency.ToString(),
+                Currency = registerOrder.Currency,
                 Password = registerOrder.Password,
                 orderNumber = registerOrder.orderNumber,
                 UserName = registerOrder.UserName,
