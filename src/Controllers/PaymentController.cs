@@ -146,7 +146,7 @@ namespace Renrilix.Partners.Api.Controllers
                 {
                     var testFlag = _webPaySettings.Test ? "1" : "0";
 
-                    var ss = $"{webPayOrder.Seed}{_webPaySettings.BillingId}{response.PaymentBalanceId}{testFlag}{_webPaySettings.CurrencyId}{webPayOrder.Amount}{_webPaySettings.SecureKey}";
+                    var signatureSource = $"{webPayOrder.Seed}{_webPaySettings.BillingId}{response.PaymentBalanceId}{testFlag}{_webPaySettings.CurrencyId}{webPayOrder.Amount}{_webPaySettings.SecureKey}";
 
                     var model = new WebPaymentInfoModel
                     {
@@ -156,7 +156,7 @@ namespace Renrilix.Partners.Api.Controllers
                         ReturnUrl = !isProtocolCorrect(_webPaySettings.ReturnUrl) ? $"{refScheme}://{refHost}:{port}/{_webPaySettings.ReturnUrl}" : _webPaySettings.ReturnUrl,
                         OrderNum = response.PaymentBalanceId,
                         Seed = webPayOrder.Seed,
-                        Signature = Secure.ComputeSHA1Signature(ss),
+                        Signature = Secure.ComputeSHA1Signature(signatureSource),
                         StoreId = _webPaySettings.BillingId,
                         Status = true,
                         PayUrl = _webPaySettings.Test ? _webPaySettings.WebPayTestUrl : _webPaySettings.WebPayUrl,
@@ -197,13 +197,13 @@ namespace Renrilix.Partners.Api.Controllers
         /// <summary>
         ///     Проверяет статус платежа (web-pay)
         /// </summary>
-        /// <param name="s"></param>
+        /// <param name="webPayState"></param>
         /// <returns></returns>
         [HttpPut]
         [Route("api/web-pay/complete")]
-        public async Task<WebPayOrderStateModel> Complete(WebPayState s)
+        public async Task<WebPayOrderStateModel> Complete(WebPayState webPayState)
         {
-            return await _coordinator.RequestWebPayOrderState(s.Tid);
+            return await _coordinator.RequestWebPayOrderState(webPayState.Tid);
         }
         /// <summary>
         ///     Данные о завершенном платеже
@@ -265,7 +265,7 @@ namespace Renrilix.Partners.Api.Controllers
             {
                 List<SuperPaymentItem> avangardItems = null;
 
-                var yaMoney_ids = "";
+                var yaMoney_errors = "";
                 #region YaMoney
                 if (items != null && items.Count == 1)
                 {
@@ -336,14 +336,14 @@ namespace Renrilix.Partners.Api.Controllers
 
                                 if (!string.IsNullOrWhiteSpace(makePostError))
                                 {
-                                    yaMoney_ids += makePostError;
+                                    yaMoney_errors += makePostError;
                                     continue;
                                 }
 
                                 if (returnPaymentResponse?.clientOrderId !=
                                     returnPaymentRequest.clientOrderId)
                                 {
-                                    yaMoney_ids += $"Нет ответа на заявку на возврат платежа={yamoney_balance.invoice_id}";
+                                    yaMoney_errors += $"Нет ответа на заявку на возврат платежа={yamoney_balance.invoice_id}";
                                     continue;
                                 }
 
@@ -351,7 +351,7 @@ namespace Renrilix.Partners.Api.Controllers
                                 {
                                     if (returnPaymentResponse.techMessage?.ToLower() != "платеж возвращен ранее")
                                     {
-                                        yaMoney_ids += $"Возврат платежа={yamoney_balance.invoice_id} отклонен: {returnPaymentResponse.techMessage}";
+                                        yaMoney_errors += $"Возврат платежа={yamoney_balance.invoice_id} отклонен: {returnPaymentResponse.techMessage}";
                                         continue;
                                     }
                                     if (returnPaymentResponse.status != 3)
@@ -369,22 +369,22 @@ namespace Renrilix.Partners.Api.Controllers
                                 var returnSuccess = _balance.ReturnPayment(yamoney_balance);
 
                                 if (YaMoneyReturnPaymentDBResult.Success != returnSuccess)
-                                    yaMoney_ids += $"Ошибка возврата платежа={yamoney_balance.invoice_id}";
+                                    yaMoney_errors += $"Ошибка возврата платежа={yamoney_balance.invoice_id}";
                                 continue;
                             }
 
-                            yaMoney_ids += "Ошибка при создании заявки на возврат";
+                            yaMoney_errors += "Ошибка при создании заявки на возврат";
                             continue;
                         }
-                        yaMoney_ids += "Нельзя вернуть сумму, превышающую сумму платежа";
+                        yaMoney_errors += "Нельзя вернуть сумму, превышающую сумму платежа";
                     }
 
-                    if (!string.IsNullOrWhiteSpace(yaMoney_ids))
-                        return Ok(new { status = false, строка = yaMoney_ids });
+                    if (!string.IsNullOrWhiteSpace(yaMoney_errors))
+                        return Ok(new { status = false, строка = yaMoney_errors });
                 }
                 #endregion
                 #region Qiwi
-                var qiwi_ids = "";
+                var qiwi_errors = "";
                 var qiwi_items = items?.Where(it => it.IdEpaymentSystem == 11 && it.ReturnSummaRur != null && it.ReturnSummaRur > 0 && it.ReturnPayment).ToList();
                 if (qiwi_items != null && qiwi_items.Any())
                 {
@@ -414,7 +414,7 @@ namespace Renrilix.Partners.Api.Controllers
                                             client.API_ID, client.API_password);
                                         if (refundanswer.response.refund.error > 0)
                                         {
-                                            qiwi_ids += Constants.statuses[refundanswer.response.refund.error.Value];
+                                            qiwi_errors += Constants.statuses[refundanswer.response.refund.error.Value];
                                             continue;
                                         }
                                         if (refundanswer.response.result_code != (int) ResultCode.Success)
@@ -422,20 +422,20 @@ namespace Renrilix.Partners.Api.Controllers
 
                                         if (!_balanceService.ReturnQiwiPayment(
                                                 item.IdEpaymentBalance, clientOrderId, item.ReturnSummaRur.Value))
-                                            qiwi_ids += $"Ошибка возврата платежа={item.IdEpaymentBalance}";
+                                            qiwi_errors += $"Ошибка возврата платежа={item.IdEpaymentBalance}";
                                         continue;
                                     }
 
-                                    qiwi_ids += "Ошибка при создании заявки на возврат";
+                                    qiwi_errors += "Ошибка при создании заявки на возврат";
                                     continue;
                                 }
                             }
                         }
-                        qiwi_ids += "Попытка возврата неудачна-нельзя вернуть сумму, превышающую сумму платежа";
+                        qiwi_errors += "Попытка возврата неудачна-нельзя вернуть сумму, превышающую сумму платежа";
                     }
 
-                    if (!string.IsNullOrWhiteSpace(qiwi_ids))
-                        return Ok(new RefundResponse { Status = false, Message = qiwi_ids });
+                    if (!string.IsNullOrWhiteSpace(qiwi_errors))
+                        return Ok(new RefundResponse { Status = false, Message = qiwi_errors });
                 }
                 #endregion
 
@@ -544,17 +544,17 @@ namespace Renrilix.Partners.Api.Controllers
                                         {
                                             try
                                             {
-                                                var infoAfterSuccessReurn =
+                                                var infoAfterSuccessReturn =
                                                     _balance.GetOrderIDByOrderNumber(
                                                         requestRefundOrderModel.orderId);
                                                 var afterRequestState = new RequestStateOrderModel
                                                 {
-                                                    amount = infoAfterSuccessReurn.Amount,
+                                                    amount = infoAfterSuccessReturn.Amount,
                                                     currency = Currency.RUB,
                                                     language = EnumKeys.defaultlang,
-                                                    orderId = infoAfterSuccessReurn.OrderID?.ToLower(),
-                                                    password = infoAfterSuccessReurn.Password ?? client.pass,
-                                                    userName = infoAfterSuccessReurn.UserName
+                                                    orderId = infoAfterSuccessReturn.OrderID?.ToLower(),
+                                                    password = infoAfterSuccessReturn.Password ?? client.pass,
+                                                    userName = infoAfterSuccessReturn.UserName
                                                 };
 
                                                 if (stateResponse?.OrderState != null)

@@ -84,7 +84,7 @@ namespace Renrilix.Partners.Api.Handlers {
                 if (principal == null || !(principal.Identity?.IsAuthenticated ?? false)) {
                     var jwtSecurityTokenHandler = new JwtSecurityTokenHandler();
 
-                    var validationParameters1 = new TokenValidationParameters {
+                    var rsaValidationParameters = new TokenValidationParameters {
                                                                                   RequireExpirationTime = true,
                                                                                   ValidateIssuer        = false,
                                                                                   ValidateAudience      = false,
@@ -92,7 +92,7 @@ namespace Renrilix.Partners.Api.Handlers {
                                                                               };
                     // A failure here is caught by the outer handlers below, logged, and the
                     // request continues unauthenticated.
-                    principal = jwtSecurityTokenHandler.ValidateToken(jwtToken, validationParameters1, out validatedToken);
+                    principal = jwtSecurityTokenHandler.ValidateToken(jwtToken, rsaValidationParameters, out validatedToken);
                     if (principal != null) {
                         request.GetRequestContext().Principal = principal;
                     }

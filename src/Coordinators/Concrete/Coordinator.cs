@@ -99,20 +99,20 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
 
         public async Task<WebPayOrderStateModel> RequestWebPayOrderState(long tId)
         {
-            var responceState = await _renrilixPaymentService.RequestStateWebPayOrderAsync(tId);
+            var responseState = await _renrilixPaymentService.RequestStateWebPayOrderAsync(tId);
 
-            if (responceState != null)
+            if (responseState != null)
             {
                 if (!_webPaySettings.Test)
                 {
-                    if ((await _acquiringRepository.ProcessPaymentInRenrilixDb(responceState.OrderNum, responceState.Success, null, -1, null, tId)).Data)
+                    if ((await _acquiringRepository.ProcessPaymentInRenrilixDb(responseState.OrderNum, responseState.Success, null, -1, null, tId)).Data)
                     {
-                        responceState.Status = "Success";
+                        responseState.Status = "Success";
                     }
                 }
 
             }
-            return responceState;
+            return responseState;
         }
 
         public async Task<CommonResponse<OrderStateResponseModel>> CheckOrderState(string orderId)
@@ -174,7 +174,7 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
         private async Task<CommonResponse<RegisterOrderResponse>> RegisterOrderPartnerAsync(PaymentOrder order, OrderOperationResponse orderOperationResponse, string host)
         {
 
-            CommonResponse<RegisterOrderResponse> registrationResut = null;
+            CommonResponse<RegisterOrderResponse> registrationResult = null;
             List<string> errors = new List<string>();
 
             var returnUrl = string.IsNullOrWhiteSpace(order.ReturnUrl) ? host + "/balance/complete" : order.ReturnUrl;
@@ -217,7 +217,7 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
 
                         if (updateResult.Status == Result.Ok)
                         {
-                            registrationResut = new CommonResponse<RegisterOrderResponse>(orderResponse);
+                            registrationResult = new CommonResponse<RegisterOrderResponse>(orderResponse);
                         }
                         else
                         {
@@ -235,7 +235,7 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
                 errors.Add(orderResponse.ErrorMessage + "  " + orderResponse.ErrorCode);
             }
 
-            return registrationResut ?? new CommonResponse<RegisterOrderResponse>(orderResponse, string.Join(";", errors), Result.FailResult);
+            return registrationResult ?? new CommonResponse<RegisterOrderResponse>(orderResponse, string.Join(";", errors), Result.FailResult);
         }
         #endregion
 
@@ -304,7 +304,7 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
 
                         if (createInvoiceModel.IdInvoice != null)
                         {
-                            var resultDbCreat = await _acquiringRepository.CreateInvoice(new CreateInvoiceData
+                            var resultDbCreate = await _acquiringRepository.CreateInvoice(new CreateInvoiceData
                             {
                                 EndDate = createInvoiceModel.EndDate,
                                 IdStatement = createInvoiceModel.IdStatement,
@@ -316,9 +316,9 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
                                 PaymPurpose = createInvoiceModel.Reason
                             });
 
-                            if (resultDbCreat.Data > 0)
+                            if (resultDbCreate.Data > 0)
                             {
-                                createInvoiceModel.IdEpaymentBalance = resultDbCreat.Data;
+                                createInvoiceModel.IdEpaymentBalance = resultDbCreate.Data;
                                 createInvoiceModel.Valid = true;
                             }
                             else
@@ -386,9 +386,9 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
             if (billResponse != null)
             {
                 qiwiBillModel.LifeTime = bill.lifetime;
-                var billRegisrationResult = await _acquiringRepository.PutBillRegistration(billResponse.PutBillInfo(qiwiBillModel, epaymentClient.IdEpaymentClients));
+                var billRegistrationResult = await _acquiringRepository.PutBillRegistration(billResponse.PutBillInfo(qiwiBillModel, epaymentClient.IdEpaymentClients));
                 int resultCode = billResponse.GetResponseStatus().result_code;
-                if (billRegisrationResult.Status == Result.Ok)
+                if (billRegistrationResult.Status == Result.Ok)
                 {
                     if (resultCode == 0)
                     {
@@ -430,11 +430,11 @@ namespace Renrilix.Partners.Api.Coordinators.Concrete
         public async Task<CommonResponse<QiwiBillResponse>> ApplyQiwiBillStatus(string order)
         {
 
-            CommonResponse<EpaymentClient> fetchMechantResult = await _acquiringRepository.FetchMerchantByBill(order);
-            if (fetchMechantResult.Status != Result.Ok)
-                return new CommonResponse<QiwiBillResponse>(errorMessage: fetchMechantResult.Message, status: fetchMechantResult.Status);
+            CommonResponse<EpaymentClient> fetchMerchantResult = await _acquiringRepository.FetchMerchantByBill(order);
+            if (fetchMerchantResult.Status != Result.Ok)
+                return new CommonResponse<QiwiBillResponse>(errorMessage: fetchMerchantResult.Message, status: fetchMerchantResult.Status);
 
-            var merchant = fetchMechantResult.Data;
+            var merchant = fetchMerchantResult.Data;
             QiwiBillResponse billStatus = _qiwiService.GetBillStatus(int.Parse(merchant.ShopId), order, merchant.ApiId, merchant.ApiPassword);
 
             if (billStatus?.Response?.ResultCode == 0 && billStatus?.Response?.Bill?.error == 0)

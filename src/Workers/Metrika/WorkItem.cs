@@ -306,7 +306,7 @@ namespace Renrilix.Partners.Api.Workers.Metrika
         /// Sums the count field of each banner's entries in this batch. Three entries for banner 7
         /// with count 2 give c = 6.
         /// </summary>
-        private static void Log(IEnumerable<ShowBanner> shows, string p)
+        private static void Log(IEnumerable<ShowBanner> shows, string page)
         {
             var ids = shows
             .GroupBy(s => s.banner_id)
@@ -325,10 +325,10 @@ namespace Renrilix.Partners.Api.Workers.Metrika
                             cmd.CommandType = System.Data.CommandType.StoredProcedure;
                             cmd.Parameters.Add(new SqlParameter("@banner_id", System.Data.SqlDbType.Int, 4));
                             cmd.Parameters.Add(new SqlParameter("@count", System.Data.SqlDbType.Int, 4));
-                            // When p is null the @page parameter is left out, so the procedure's
+                            // When page is null the @page parameter is left out, so the procedure's
                             // default applies.
-                            if (p != null)
-                                cmd.Parameters.AddWithValue("@page", p);
+                            if (page != null)
+                                cmd.Parameters.AddWithValue("@page", page);
                             // All rows from one call share one timestamp.
                             cmd.Parameters.AddWithValue("@up_time", DateTime.Now);
                             conn.Open();
@@ -358,11 +358,11 @@ namespace Renrilix.Partners.Api.Workers.Metrika
             {
                 if (i < ids.Count() - 1)
                 {
-                    sb.AppendLine($"{p}***{f.id}***{f.c}***");
+                    sb.AppendLine($"{page}***{f.id}***{f.c}***");
                 }
                 else
                 {
-                    sb.Append($"{p}***{f.id}***{f.c}***");
+                    sb.Append($"{page}***{f.id}***{f.c}***");
                 }
                 i++;
             }
