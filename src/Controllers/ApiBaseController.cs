@@ -4,7 +4,8 @@ using System.Web.Http;
 namespace Renrilix.Partners.Api.Controllers
 {
     /// <summary>
-    /// Base for controllers that need the calling site user; nothing shown here sets CurrentUser.
+    /// Base for controllers that need the calling site user; PartnerAuthenticationFilterAttribute sets
+    /// CurrentUser.
     /// </summary>
     public class ApiBaseController : ApiController
     {
